@@ -67,6 +67,9 @@ namespace LZFlex
 
 			_bHash = new byte[bOrg.Length];
 
+			for(i = 0; i < bOrg.Length; i++)
+				_bHash[i] = GenHash(ref bOrg, i);
+
 			/* find used byte */
 
 			byte bMarker = LeasedUsed(ref bOrg);
