@@ -127,7 +127,7 @@ namespace LZFlex
 				iHighestByteCnt = SearchBack(ref bOrg, iLastPos, iByteCnt, iPos, iLookAheadAndMask, ref alLastBytePos[bOrg[iPos]], out iLength);
 
 				// extend the buffer if it gets to small
-				if (iEncPos + iHighestByteCnt + 3 > _bEnc.Length)
+				if (iEncPos + iHighestByteCnt + 4 > _bEnc.Length)
 				{
 					// A token takes at most 4 bytes, so growth here keeps every write in range.
 					_bEnc		= (byte[]) ResizeArray(_bEnc, _bEnc.Length*2);

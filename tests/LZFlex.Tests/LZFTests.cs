@@ -71,6 +71,22 @@ namespace LZFlex.Tests
 		}
 
 		[Fact]
+		public void EscapedMarkerThreeBytesBeforeBufferEndDecodes()
+		{
+			// 1..255, 255..1, then 0 1 2: the one 0 is the marker and its escape ends the buffer.
+			byte[] b = new byte[513];
+			for (int i = 0; i < 255; i++)
+			{
+				b[i] = (byte)(i + 1);
+				b[255 + i] = (byte)(255 - i);
+			}
+			b[511] = 1;
+			b[512] = 2;
+
+			Assert.Equal(b, new LZF(b, 8, 8).Decode());
+		}
+
+		[Fact]
 		public void InvalidInputLeavesIsValidFalse()
 		{
 			Assert.False(new LZF(null, 8, 8).IsValid);
