@@ -43,19 +43,19 @@ namespace LZFlex.Tests
 		[Fact]
 		public void CompressWritesHeaderLiteralsAndToken()
 		{
-			// "abcde" as literals, then "abcd" 5 back as one token ending with the literal "X";
-			// 0x00 is the least-used byte, so it is the marker.
-			LZF oLZF = new LZF(Encoding.ASCII.GetBytes("abcdeabcdX"), 12, 4);
+			// 0 and "abcde" as literals, then "abcd" 5 back as one token ending with the literal
+			// "X"; 0x01 is the least-used byte, so it is the marker.
+			LZF oLZF = new LZF(Encoding.ASCII.GetBytes("\0abcdeabcdX"), 12, 4);
 
 			byte[] bExpected = {
-				0x00, 12, 4, 0, 0, 0, 10, 0, 0, 0, 20,
-				(byte)'a', (byte)'b', (byte)'c', (byte)'d', (byte)'e',
-				0x00, 0x00, (5 << 4) | 4, (byte)'X' };
+				0x01, 12, 4, 0, 0, 0, 11, 0, 0, 0, 21,
+				0x00, (byte)'a', (byte)'b', (byte)'c', (byte)'d', (byte)'e',
+				0x01, 0x00, (5 << 4) | 4, (byte)'X' };
 
 			Assert.True(oLZF.IsValid);
 			Assert.Equal(bExpected, oLZF.GetEnc());
-			Assert.Equal(20, oLZF.GetSize);
-			Assert.Equal("14", oLZF.SizeHex);
+			Assert.Equal(21, oLZF.GetSize);
+			Assert.Equal("15", oLZF.SizeHex);
 		}
 
 		[Fact]
