@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using LZFlex;
 using Xunit;
 
 namespace LZFlex.Tests
@@ -73,7 +72,7 @@ namespace LZFlex.Tests
 		[Fact]
 		public void EscapedMarkerThreeBytesBeforeBufferEndDecodes()
 		{
-			// 1..255, 255..1, then 0 1 2: the one 0 is the marker and its escape ends the buffer.
+			// 1..255, 255..1, then 0 1 2: the one 0 is the marker, escaped 3 bytes before the buffer end.
 			byte[] b = new byte[513];
 			for (int i = 0; i < 255; i++)
 			{
