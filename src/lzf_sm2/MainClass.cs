@@ -32,6 +32,13 @@ namespace lzf_sm2
 
 						LZFnext = new LZF(b, i, (byte)(16 - i));
 
+						// An empty file gives no encoding to save.
+						if (LZFnext.IsValid == false)
+						{
+							Console.WriteLine(sPath + " can not be encoded");
+							return 1;
+						}
+
 						// Strict less-than keeps the earliest setting on a tie.
 						if (LZFnext.GetSize < iLowestByteCnt)
 						{

@@ -32,11 +32,15 @@ namespace LZFlex.Tests
 		}
 
 		[Fact]
-		public void ProgramRejectsWrongArgumentsAndMissingFile()
+		public void ProgramRejectsWrongArgumentsMissingAndEmptyFile()
 		{
 			Assert.Equal(1, lzf_sm2.MainClass.Main(new string[0]));
 			Assert.Equal(1, lzf_sm2.MainClass.Main(new string[] { "a", "b" }));
 			Assert.Equal(1, lzf_sm2.MainClass.Main(new string[] { Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) }));
+
+			string sPath = Path.GetTempFileName();
+			Assert.Equal(1, lzf_sm2.MainClass.Main(new string[] { sPath }));
+			File.Delete(sPath);
 		}
 
 		[Fact]
