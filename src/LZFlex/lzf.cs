@@ -72,7 +72,7 @@ namespace LZFlex
 
 			/* find used byte */
 
-			byte bMarker = LeasedUsed(ref bOrg);
+			byte bMarker = LeastUsed(ref bOrg);
 
 			/* 
 			 * 

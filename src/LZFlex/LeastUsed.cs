@@ -7,7 +7,7 @@ namespace LZFlex
 		/// Returns the byte value that occurs least often in b, the lowest one on a tie; it
 		/// becomes the token marker, so the escapes stay few.
 		/// </summary>
-		byte LeasedUsed(ref byte[] b)
+		byte LeastUsed(ref byte[] b)
 		{
 			int[] iCount = new int[byte.MaxValue+1];
 
