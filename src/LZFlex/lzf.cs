@@ -117,7 +117,7 @@ namespace LZFlex
 
 				/* add actual pos to list */
 
-				alLastBytePos[bOrg[iPos]].Add((int) iPos);
+				alLastBytePos[bOrg[iPos]].Add(iPos);
 
 				// FIX - we reach the end
 				if ((iPos + iLookAheadAndMask) > (bOrg.Length-1))
@@ -142,7 +142,7 @@ namespace LZFlex
 
 					// add read chars to Bytelist
 					for(i = 1; i <= iHighestByteCnt; i++)
-						alLastBytePos[bOrg[iPos+i]].Add((int) iPos+i);
+						alLastBytePos[bOrg[iPos+i]].Add(iPos+i);
 
 					// move position conter forward
 					iPos += iHighestByteCnt;
@@ -155,7 +155,7 @@ namespace LZFlex
 
 					// i encode short, so i like the noration
 
-					int	iWrite = iLength << (16 - bBufferSize);;
+					int	iWrite = iLength << (16 - bBufferSize);
 
 					iWrite |= iHighestByteCnt;
 
